@@ -66,14 +66,14 @@ function frame(channel, width, height) {
 
 function answer({ command = {} } = {}) {
   const channel = channels.find((c) => c.name === command.channel_name);
-  const noChannel = [{ error: 'not_found', name: String(command.channel_name) }];
+  // Every channel_* command names one of the channels kept here
+  if (command.command?.startsWith('channel_') && !channel) return [{ error: 'not_found', name: String(command.channel_name) }];
   switch (command.command) {
     case 'channels_enum':
       return [{ channels: channels.map(describe) }];
     case 'devices_enum':
       return [{ devices: devices.map((d) => ({ type: d.type, name: d.name, busy: channels.some((c) => c.device === d) })) }];
     case 'channel_start':
-      if (!channel) return noChannel;
       if (receiver) {
         const output = /output_type=(.*)/.exec(command.params_ || '')?.[1] || 'NDI';
         channel.device = devices.find((d) => d.name === output) || { name: output };
@@ -81,30 +81,25 @@ function answer({ command = {} } = {}) {
       channel.state = 1;
       return [{ channel: describe(channel) }];
     case 'channel_stop':
-      if (!channel) return noChannel;
       Object.assign(channel, { state: 0, device: null });
       return [{ channel: describe(channel) }];
     case 'channel_info_get':
-      if (!channel) return noChannel;
       return [{ props: (command.props || []).map((key) => ({ [key]: info(channel, key) })) }];
     case 'mng_props_get':
       return [{ props: (command.props || []).map((key) => ({ [key]: props[key] ?? null })) }];
     case 'channel_props_set':
-      if (!channel) return noChannel;
       store(channel.props, command.props);
       return [null];
     case 'mng_props_set':
       store(props, command.props);
       return [null];
     case 'channel_props_remove':
-      if (!channel) return noChannel;
       (command.props || []).forEach((key) => delete channel.props[key]);
       return [null];
     case 'mng_props_remove':
       (command.props || []).forEach((key) => delete props[key]);
       return [null];
     case 'channel_frame_get':
-      if (!channel) return noChannel;
       return [{ binary: frame(channel, command.width || 300, command.height || 250).toJSON() }];
     case 'webguest:control:get':
       return [null, { response: webGuestSettings }];
