@@ -60,7 +60,7 @@ namespace SocketIOSample
             {
                 command = "channel_start",
                 channel_name = Name,
-                params_ = Manager.Name == "_VT_MNG_RCV_" ? $"output_type={device ?? "NDI"}" : ""
+                @params = Manager.Name == "_VT_MNG_RCV_" ? $"output_type={device ?? "NDI"}" : ""
             }
         }, (response) =>
         {
@@ -75,7 +75,7 @@ namespace SocketIOSample
             {
                 command = "channel_stop",
                 channel_name = Name,
-                params_ = ""
+                @params = ""
             }
         }, (response) =>
         {

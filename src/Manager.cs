@@ -49,7 +49,7 @@ namespace SocketIOSample
             command = new
             {
                 command = "channels_enum",
-                params_ = "all"
+                @params = "all"
             }
         }, (response) =>
         {

@@ -75,7 +75,7 @@ function answer({ command = {} } = {}) {
       return [{ devices: devices.map((d) => ({ type: d.type, name: d.name, busy: channels.some((c) => c.device === d) })) }];
     case 'channel_start':
       if (receiver) {
-        const output = /output_type=(.*)/.exec(command.params_ || '')?.[1] || 'NDI';
+        const output = /output_type=(.*)/.exec(command.params || '')?.[1] || 'NDI';
         channel.device = devices.find((d) => d.name === output) || { name: output };
       }
       channel.state = 1;
