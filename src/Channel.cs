@@ -105,8 +105,11 @@ namespace SocketIOSample
                 var v = props.EnumerateArray().Select((i) => i.EnumerateObject().FirstOrDefault())
                                               .Select((p) => $"{p.Name}: {p.Value}");
 
-                Info.Clear();
-                foreach (var e in v) Info.Add(e);
+                lock (_locker)
+                {
+                    Info.Clear();
+                    foreach (var e in v) Info.Add(e);
+                }
             }
             catch (Exception ex)
             {

@@ -74,7 +74,7 @@ namespace SocketIOSample
             SocketIO?.DisconnectAsync();
             SocketIO?.Dispose();
             SocketIO = null;
-            Managers.Clear();
+            lock (_locker) Managers.Clear();
         }
 
         // Update the managers list if the list is no longer being updated by server
@@ -96,11 +96,14 @@ namespace SocketIOSample
                                                         .Where((m) => m.Mode == "enum" && (m.Name == "_VT_MNG_PBL_" || m.Name == "_VT_MNG_RCV_"))
                                                         .ToArray();
 
-                    Managers.Clear();
-                    foreach (var manager in list)
+                    lock (_locker)
                     {
-                        manager.Client = this;
-                        Managers.Add(manager);
+                        Managers.Clear();
+                        foreach (var manager in list)
+                        {
+                            manager.Client = this;
+                            Managers.Add(manager);
+                        }
                     }
                 }
             }
@@ -155,11 +158,14 @@ namespace SocketIOSample
                                                         .Where((m) => m.Mode == "enum" && (m.Name == "_VT_MNG_PBL_" || m.Name == "_VT_MNG_RCV_"))
                                                         .ToArray();
 
-                    Managers.Clear();
-                    foreach (var manager in list)
+                    lock (_locker)
                     {
-                        manager.Client = this;
-                        Managers.Add(manager);
+                        Managers.Clear();
+                        foreach (var manager in list)
+                        {
+                            manager.Client = this;
+                            Managers.Add(manager);
+                        }
                     }
                 }
             }
@@ -196,7 +202,7 @@ namespace SocketIOSample
                         if (joined.Mode == "enum" && (joined.Name == "_VT_MNG_PBL_" || joined.Name == "_VT_MNG_RCV_"))
                         {
                             joined.Client = this;
-                            Managers.Add(joined);
+                            lock (_locker) Managers.Add(joined);
                         }
 
                         break;
@@ -206,8 +212,11 @@ namespace SocketIOSample
                         var leaved = JsonSerializer.Deserialize<Manager>(response.GetValue(1));
 
                         // Remove the manager from the list
-                        var manager = Managers.FirstOrDefault((m) => m.Id == leaved.Id);
-                        if (manager != null) Managers.Remove(manager);
+                        lock (_locker)
+                        {
+                            var manager = Managers.FirstOrDefault((m) => m.Id == leaved.Id);
+                            if (manager != null) Managers.Remove(manager);
+                        }
 
                         break;
                 }

@@ -64,12 +64,15 @@ namespace SocketIOSample
                 var channels = JsonSerializer.Deserialize<Channel[]>(data);
                 if (channels != null)
                 {
-                    Channels.Clear();
-                    foreach (var channel in channels.OrderBy((c) => c.Location).ThenBy((c) => c.Name))
+                    lock (_locker)
                     {
-                        channel.Client = Client;
-                        channel.Manager = this;
-                        Channels.Add(channel);
+                        Channels.Clear();
+                        foreach (var channel in channels.OrderBy((c) => c.Location).ThenBy((c) => c.Name))
+                        {
+                            channel.Client = Client;
+                            channel.Manager = this;
+                            Channels.Add(channel);
+                        }
                     }
                 }
             }
@@ -85,11 +88,14 @@ namespace SocketIOSample
             // unchanged.
             if (Name == "_VT_MNG_RCV_") // Only has input devices
             {
-                Devices.Clear();
-                // NDI and Virtual are always listed first, ahead of the devices reported, which
-                // are sorted by name.
-                Devices.Add(new Device { Name = "NDI" });
-                Devices.Add(new Device { Name = "Virtual" });
+                lock (_locker)
+                {
+                    Devices.Clear();
+                    // NDI and Virtual are always listed first, ahead of the devices reported, which
+                    // are sorted by name.
+                    Devices.Add(new Device { Name = "NDI" });
+                    Devices.Add(new Device { Name = "Virtual" });
+                }
 
                 Client.Emit("request", new
                 {
@@ -110,8 +116,9 @@ namespace SocketIOSample
                         var devices = JsonSerializer.Deserialize<Device[]>(data);
                         if (devices != null)
                         {
-                            foreach (var device in devices.OrderBy((d) => d.Name))
-                                Devices.Add(device);
+                            lock (_locker)
+                                foreach (var device in devices.OrderBy((d) => d.Name))
+                                    Devices.Add(device);
                         }
                     }
                     catch (Exception ex)
