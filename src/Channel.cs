@@ -278,23 +278,30 @@ namespace SocketIOSample
         }
 
         /// <summary>
-        /// async void: exceptions from parsing settings, such as invalid JSON, are not returned to
-        /// the caller.
+        /// async void: exceptions from parsing settings, such as invalid JSON, cannot reach the
+        /// caller, so they are logged here.
         /// </summary>
         public async void SetWebGuestSettings(string settings)
         {
-            var id = await GetProps("peer::id");
-
-            Client.Emit("message", new
+            try
             {
-                type = "command",
-                to = id,
-                command = new
+                var id = await GetProps("peer::id");
+
+                Client.Emit("message", new
                 {
-                    command = "webguest:control:set",
-                    value = JsonDocument.Parse(settings)
-                }
-            });
+                    type = "command",
+                    to = id,
+                    command = new
+                    {
+                        command = "webguest:control:set",
+                        value = JsonDocument.Parse(settings)
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"exception: {ex.Message}");
+            }
         }
 
         public override string ToString() => $"{Location}, {Name}";
