@@ -102,13 +102,13 @@ namespace SocketIOSample
                 var props = result.GetProperty("props");
 
                 // Get a list of "name: value" strings
-                var v = props.EnumerateArray().Select((i) => i.EnumerateObject().FirstOrDefault())
-                                              .Select((p) => $"{p.Name}: {p.Value}");
+                var lines = props.EnumerateArray().Select((i) => i.EnumerateObject().FirstOrDefault())
+                                                  .Select((p) => $"{p.Name}: {p.Value}");
 
                 lock (_locker)
                 {
                     Info.Clear();
-                    foreach (var e in v) Info.Add(e);
+                    foreach (var line in lines) Info.Add(line);
                 }
             }
             catch (Exception ex)
